@@ -11,10 +11,13 @@ namespace EnterpriseApplications.Tests
         public static void Drive(Func<DialogResult> showDialog, params Action[] steps)
         {
             Exception failure = null;
-            int next = 0;
+            int next = 0, ticks = 0;
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
+                // A dialog still open 30 s on is closed, and the test fails.
+                if (++ticks == 300) failure = new TimeoutException("The dialog stayed open");
+                if (ticks >= 300) foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Close();
                 if (next >= steps.Length) return;
                 try { steps[next++](); }
                 catch (Exception ex)
@@ -52,6 +55,15 @@ namespace EnterpriseApplications.Tests
                 nodes = node.Nodes;
             }
             return node;
+        }
+
+        // Closes the open message box and returns its text.
+        public static string CloseMessageBox()
+        {
+            Form box = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "MessageBoxForm");
+            string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+            box.Close();
+            return text;
         }
 
         public static string[] Texts(TreeNode node)

@@ -32,6 +32,7 @@ namespace Mail2SharePoint
         private string proxyUsername;
         private string proxyPassword;
         private string contentTypeName;
+        private CommandBarButton sendButton;
 
         void ns_OptionsPagesAdd(PropertyPages Pages, MAPIFolder Folder)
         { }
@@ -245,6 +246,56 @@ namespace Mail2SharePoint
                 folder = folder.Folders[folders[i]];
             }
             return folder;
+        }
+
+        private void M2SAddin_Startup(object sender, System.EventArgs e)
+        {
+            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
+            if (key == null)
+            {
+                // The values the options page saves when nothing is entered.
+                key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
+                key.SetValue("SiteColURLs", "");
+                key.SetValue("SaveAttachments", "No");
+                key.SetValue("SitesInDomain", "Yes");
+                key.SetValue("ExternalDomain", "");
+                key.SetValue("ExternalUsername", "");
+                key.SetValue("ExternalPassword", Convert.ToBase64String(Encoding.UTF8.GetBytes("")));
+                key.SetValue("UseProxy", "No");
+                key.SetValue("ProxyAddress", "");
+                key.SetValue("ProxyPort", "80");
+                key.SetValue("ProxyDomain", "");
+                key.SetValue("ProxyUsername", "");
+                key.SetValue("ProxyPassword", Convert.ToBase64String(Encoding.UTF8.GetBytes("")));
+            }
+            key.Close();
+            LoadSettings();
+            contentTypeName = "M2S_Email";
+            tree = new TreeViewForm(siteColURLs, sitesInDomain, useProxy, externalUsername, base64Decode(externalPassword), externalDomain, proxyAddress, proxyPort, proxyUsername, base64Decode(proxyPassword), proxyDomain, contentTypeName, "No", "Yes");
+
+            Application.OptionsPagesAdd += new ApplicationEvents_11_OptionsPagesAddEventHandler(Application_OptionsPagesAdd);
+            sendButton = (CommandBarButton)Application.ActiveExplorer().CommandBars["Standard"].Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, true);
+            sendButton.Caption = "Send to SharePoint";
+            sendButton.Click += new _CommandBarButtonEvents_ClickEventHandler(SendToSP);
+        }
+
+        // Reads the settings that the options page saves into the fields SendToSP compares.
+        private void LoadSettings()
+        {
+            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
+            siteColURLs = key.GetValue("SiteColURLs").ToString();
+            saveAttachments = key.GetValue("SaveAttachments").ToString();
+            sitesInDomain = key.GetValue("SitesInDomain").ToString();
+            externalDomain = key.GetValue("ExternalDomain").ToString();
+            externalUsername = key.GetValue("ExternalUsername").ToString();
+            externalPassword = key.GetValue("ExternalPassword").ToString();
+            useProxy = key.GetValue("UseProxy").ToString();
+            proxyAddress = key.GetValue("ProxyAddress").ToString();
+            proxyPort = int.Parse(key.GetValue("ProxyPort").ToString());
+            proxyDomain = key.GetValue("ProxyDomain").ToString();
+            proxyUsername = key.GetValue("ProxyUsername").ToString();
+            proxyPassword = key.GetValue("ProxyPassword").ToString();
+            key.Close();
         }
 
         private void M2SAddin_Shutdown(object sender, System.EventArgs e)

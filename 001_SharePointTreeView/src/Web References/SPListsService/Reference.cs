@@ -51,5 +51,23 @@ namespace TreeViewClassLib.SPListsService {
                         webID});
             return ((System.Xml.XmlNode)(results[0]));
         }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://schemas.microsoft.com/sharepoint/soap/GetListAndView", RequestNamespace="http://schemas.microsoft.com/sharepoint/soap/", ResponseNamespace="http://schemas.microsoft.com/sharepoint/soap/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public System.Xml.XmlNode GetListAndView(string listName, string viewName) {
+            object[] results = this.Invoke("GetListAndView", new object[] {
+                        listName,
+                        viewName});
+            return ((System.Xml.XmlNode)(results[0]));
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://schemas.microsoft.com/sharepoint/soap/UpdateListItems", RequestNamespace="http://schemas.microsoft.com/sharepoint/soap/", ResponseNamespace="http://schemas.microsoft.com/sharepoint/soap/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public System.Xml.XmlNode UpdateListItems(string listName, System.Xml.XmlNode updates) {
+            object[] results = this.Invoke("UpdateListItems", new object[] {
+                        listName,
+                        updates});
+            return ((System.Xml.XmlNode)(results[0]));
+        }
     }
 }
