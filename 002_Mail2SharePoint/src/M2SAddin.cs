@@ -49,7 +49,10 @@ namespace Mail2SharePoint
                 externalUsername != key.GetValue("ExternalUsername").ToString() || externalPassword != key.GetValue("ExternalPassword").ToString() || useProxy != key.GetValue("UseProxy").ToString() ||
                 proxyAddress != key.GetValue("ProxyAddress").ToString() || proxyPort != int.Parse(key.GetValue("ProxyPort").ToString()) || proxyDomain != key.GetValue("ProxyDomain").ToString() || proxyUsername != key.GetValue("ProxyUsername").ToString() ||
                 proxyPassword != key.GetValue("ProxyPassword").ToString())
+            {
+                LoadSettings();
                 tree = new TreeViewForm(siteColURLs, sitesInDomain, useProxy, externalUsername, base64Decode(externalPassword), externalDomain, proxyAddress, proxyPort, proxyUsername, base64Decode(proxyPassword), proxyDomain, contentTypeName, "No", "Yes");
+            }
             key.Close();
             saveLocation = string.Empty;
             saveWebURL = string.Empty;

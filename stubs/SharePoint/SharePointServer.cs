@@ -72,7 +72,23 @@ namespace SharePointStandIn
                 }
                 return;
             }
-            context.Response.StatusCode = 404;
+            if (context.Request.HttpMethod == "PUT")
+            {
+                string folder;
+                SPListData list = Store.ListOfPath(path.Substring(0, path.LastIndexOf('/')), out folder);
+                if (list == null || (folder != list.Url && !list.Items.Any(i => i.FileRef == folder))) { context.Response.StatusCode = 409; return; }
+                SPItemData item = list.Items.FirstOrDefault(i => i.FileRef == path) ?? list.Add(path, false);
+                MemoryStream content = new MemoryStream();
+                context.Request.InputStream.CopyTo(content);
+                item.Content = content.ToArray();
+                context.Response.StatusCode = 201;
+                return;
+            }
+            string ignored;
+            SPListData owner = Store.ListOfPath(path, out ignored);
+            SPItemData file = owner == null ? null : owner.Items.FirstOrDefault(i => i.FileRef == path && i["FSObjType"] == "0");
+            if (file == null) { context.Response.StatusCode = 404; return; }
+            context.Response.OutputStream.Write(file.Content, 0, file.Content.Length);
         }
 
         private static void Reply(HttpListenerContext context, int status, XElement body)
@@ -118,6 +134,14 @@ namespace SharePointStandIn
                     result = new XElement(soapNs + "listitems", new XAttribute(XNamespace.Xmlns + "rs", rsNs), new XAttribute(XNamespace.Xmlns + "z", zNs),
                         new XElement(rsNs + "data", new XAttribute("ItemCount", rows.Count), rows));
                     break;
+                case "lists.asmx/GetListAndView":
+                    SPListData viewed = Store.FindList(web, Arg(call, "listName"));
+                    result = new XElement(soapNs + "ListAndView", ListElement(viewed),
+                        new XElement(soapNs + "View", new XAttribute("Name", viewed.ViewId.ToString("B").ToUpperInvariant()), new XAttribute("DefaultView", "TRUE")));
+                    break;
+                case "lists.asmx/UpdateListItems":
+                    result = UpdateListItems(Store.FindList(web, Arg(call, "listName")), call.Elements().First(e => e.Name.LocalName == "updates"), baseUrl);
+                    break;
                 case "sitedata.asmx/EnumerateFolder":
                     return EnumerateFolder(web, Arg(call, "strFolderUrl"));
                 default:
@@ -148,6 +172,30 @@ namespace SharePointStandIn
             XElement row = new XElement(zNs + "row", new XAttribute("ows_ID", item.Id), new XAttribute("ows_EncodedAbsUrl", baseUrl + Uri.EscapeUriString(item.FileRef)));
             foreach (var field in item.Fields) row.SetAttributeValue("ows_" + field.Key, field.Value);
             return row;
+        }
+
+        // Applies each Update method of the batch to the item of its ID, setting each field.
+        private static XElement UpdateListItems(SPListData list, XElement updates, string baseUrl)
+        {
+            XElement results = new XElement(soapNs + "Results");
+            foreach (XElement method in updates.Descendants().Where(e => e.Name.LocalName == "Method"))
+            {
+                XElement result = new XElement(soapNs + "Result", new XAttribute("ID", method.Attribute("ID").Value + "," + method.Attribute("Cmd").Value));
+                var fields = method.Elements().Where(e => e.Name.LocalName == "Field").ToList();
+                XElement idField = fields.FirstOrDefault(f => f.Attribute("Name").Value == "ID");
+                SPItemData item = idField == null ? null : list.Items.FirstOrDefault(i => i.Id.ToString() == idField.Value.Trim());
+                if (method.Attribute("Cmd").Value != "Update" || item == null)
+                {
+                    result.Add(new XElement(soapNs + "ErrorCode", "0x81020016"), new XElement(soapNs + "ErrorText", "Item does not exist. It may have been deleted by another user."));
+                }
+                else
+                {
+                    foreach (XElement field in fields.Where(f => f != idField)) item.Fields[field.Attribute("Name").Value] = field.Value;
+                    result.Add(new XElement(soapNs + "ErrorCode", "0x00000000"), RowElement(item, baseUrl));
+                }
+                results.Add(result);
+            }
+            return results;
         }
 
         private static XElement EnumerateFolder(Web web, string folderUrl)
