@@ -23,6 +23,18 @@ namespace EnterpriseApplications.Tests
   <Web Url='/sites/b' Title='Site B'>
     <List Title='Other' ContentTypes='Document' />
   </Web>
+  <Web Url='/sites/c' Title='Site C'>
+    <List Title='Saved' ContentTypes='M2S_Email;M2S_Attachment'>
+      <File Name='g1.msg' ContentType='M2S_Email' M2S_Subject='Old' M2S_SenderName='Anna' M2S_SentOn='2024-9-30 8:0:0' M2S_HasAttachments='1' />
+      <File Name='g2.msg' ContentType='M2S_Email' M2S_Subject='New' M2S_SenderName='Eva' M2S_SentOn='2024-10-2 8:0:0' M2S_HasAttachments='0' />
+      <File Name='g3.msg' ContentType='M2S_Email' M2S_Subject='Newest' M2S_SenderName='Ivan' M2S_SentOn='2024-10-12 9:0:0' M2S_HasAttachments='1' />
+      <File Name='a1.txt' ContentType='M2S_Attachment' M2S_Filename='one.txt' M2S_ParentGUID='g1' />
+      <File Name='a3.pdf' ContentType='M2S_Attachment' M2S_Filename='three.pdf' M2S_ParentGUID='g3' />
+      <File Name='plain.txt' Title='Not a mail' />
+    </List>
+  </Web>
+  <Page Url='/sites/c/Saved.aspx' Assembly='{bin}/Mail2SharePointServer.dll' Type='Mail2SharePointServer.M2S_EmailViewer'
+        LibName='Saved' LeftWidth='200' RightWidth='400' TotalHeight='300' />
 </Seed>";
 
         private readonly Process process;
@@ -33,7 +45,7 @@ namespace EnterpriseApplications.Tests
         {
             Port = FreePort();
             string seedPath = Path.GetTempFileName();
-            File.WriteAllText(seedPath, Seed);
+            File.WriteAllText(seedPath, Seed.Replace("{bin}", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')));
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SharePoint.exe");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + seedPath + "\" " + Port) { UseShellExecute = false, RedirectStandardOutput = true });
             if (process.StandardOutput.ReadLine() == null) throw new InvalidOperationException("The SharePoint stand-in did not start");

@@ -84,6 +84,26 @@ namespace SharePointStandIn
                 context.Response.StatusCode = 201;
                 return;
             }
+            if (path.StartsWith("/_layouts/", StringComparison.OrdinalIgnoreCase))
+            {
+                string local = Path.Combine(Store.Layouts, path.Substring(10));
+                if (!File.Exists(local)) { context.Response.StatusCode = 404; return; }
+                context.Response.ContentType = System.Web.MimeMapping.GetMimeMapping(local);
+                byte[] bytes = File.ReadAllBytes(local);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                return;
+            }
+            if (Store.Pages.Any(p => string.Equals(p.GetAttribute("Url"), path, StringComparison.OrdinalIgnoreCase)))
+            {
+                StringWriter html = new StringWriter();
+                PageRequest request = new PageRequest(path, context.Request.Url.Query.TrimStart('?'), html, context.Request.Url.Authority);
+                System.Web.HttpRuntime.ProcessRequest(request);
+                request.Done.WaitOne();
+                byte[] bytes = Encoding.UTF8.GetBytes(html.ToString());
+                context.Response.ContentType = "text/html; charset=utf-8";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                return;
+            }
             string ignored;
             SPListData owner = Store.ListOfPath(path, out ignored);
             SPItemData file = owner == null ? null : owner.Items.FirstOrDefault(i => i.FileRef == path && i["FSObjType"] == "0");

@@ -56,6 +56,7 @@ namespace SharePointStandIn
     {
         public List<Web> SiteCollections = new List<Web>();
         public List<XmlElement> Pages = new List<XmlElement>();
+        public string Layouts;
 
         public static Store Load(string seedPath)
         {
@@ -64,8 +65,14 @@ namespace SharePointStandIn
             Store store = new Store();
             foreach (XmlElement el in doc.DocumentElement.SelectNodes("Web"))
                 store.SiteCollections.Add(LoadWeb(el, null));
+            // Paths in the seed file are relative to it.
+            string dir = System.IO.Path.GetDirectoryName(seedPath);
+            store.Layouts = System.IO.Path.Combine(dir, doc.DocumentElement.GetAttribute("Layouts"));
             foreach (XmlElement el in doc.DocumentElement.SelectNodes("Page"))
+            {
+                el.SetAttribute("Assembly", System.IO.Path.GetFullPath(System.IO.Path.Combine(dir, el.GetAttribute("Assembly"))));
                 store.Pages.Add(el);
+            }
             return store;
         }
 
