@@ -45,7 +45,7 @@ namespace EnterpriseApplications.Tests
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
             {
-                foreach (string name in new[] { "ExternalDomain", "ExternalUsername", "ExternalPassword", "ProxyAddress", "ProxyDomain", "ProxyUsername", "ProxyPassword" })
+                foreach (string name in new[] { "ExternalDomain", "ExternalUsername", "ExternalPassword", "ProxyDomain", "ProxyUsername", "ProxyPassword" })
                     key.SetValue(name, "");
                 key.SetValue("SiteColURLs", sites);
                 key.SetValue("SaveAttachments", saveAttachments);

@@ -256,20 +256,21 @@ namespace Mail2SharePoint
             RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
             if (key == null)
             {
-                // The values the options page saves when nothing is entered.
+                // The values the options page saves when nothing is entered (an empty password is
+                // empty in base64 too).
                 key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
                 key.SetValue("SiteColURLs", "");
                 key.SetValue("SaveAttachments", "No");
                 key.SetValue("SitesInDomain", "Yes");
                 key.SetValue("ExternalDomain", "");
                 key.SetValue("ExternalUsername", "");
-                key.SetValue("ExternalPassword", Convert.ToBase64String(Encoding.UTF8.GetBytes("")));
+                key.SetValue("ExternalPassword", "");
                 key.SetValue("UseProxy", "No");
                 key.SetValue("ProxyAddress", "");
                 key.SetValue("ProxyPort", "80");
                 key.SetValue("ProxyDomain", "");
                 key.SetValue("ProxyUsername", "");
-                key.SetValue("ProxyPassword", Convert.ToBase64String(Encoding.UTF8.GetBytes("")));
+                key.SetValue("ProxyPassword", "");
             }
             key.Close();
             LoadSettings();

@@ -60,13 +60,11 @@ namespace Microsoft.Office.Interop.Outlook
         public Folders Folders { get; } = new Folders();
     }
 
-    public class Folders : IEnumerable
+    public class Folders
     {
         internal readonly List<MAPIFolder> Items = new List<MAPIFolder>();
 
         public MAPIFolder this[object Index] { get { return Items.First(f => f.Name == (string)Index); } }
-
-        public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
     public class MAPIFolder
@@ -93,7 +91,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal Explorer(MAPIFolder folder) { CurrentFolder = folder; }
 
-        public MAPIFolder CurrentFolder { get; private set; }
+        internal MAPIFolder CurrentFolder { get; private set; }
 
         public Microsoft.Office.Core.CommandBars CommandBars { get; } = new Microsoft.Office.Core.CommandBars();
 
@@ -105,8 +103,6 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly List<object> items;
 
         internal Selection(IEnumerable<object> items) { this.items = items.ToList(); }
-
-        public int Count { get { return items.Count; } }
 
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
@@ -224,8 +220,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class PropertyPages
     {
         internal readonly List<KeyValuePair<string, object>> Pages = new List<KeyValuePair<string, object>>();
-
-        public int Count { get { return Pages.Count; } }
 
         public void Add(object Page, string Title) { Pages.Add(new KeyValuePair<string, object>(Title, Page)); }
     }

@@ -104,7 +104,7 @@ namespace Microsoft.SharePoint
 
         internal SPFieldCollection(SPItemData item) { this.item = item; }
 
-        public bool ContainsField(string fieldName) { return fieldName == "ID" || item.Fields.ContainsKey(fieldName); }
+        public bool ContainsField(string fieldName) { return item.Fields.ContainsKey(fieldName); }
     }
 
     public class SPFile

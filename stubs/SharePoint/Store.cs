@@ -170,7 +170,6 @@ namespace SharePointStandIn
             switch (op.Name)
             {
                 case "And": return Matches(item, args[0]) && Matches(item, args[1]);
-                case "Or": return Matches(item, args[0]) || Matches(item, args[1]);
                 case "Eq":
                     XmlElement fieldRef = args.First(a => a.Name == "FieldRef");
                     XmlElement value = args.First(a => a.Name == "Value");

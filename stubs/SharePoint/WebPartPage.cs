@@ -35,7 +35,9 @@ namespace SharePointStandIn
                 if (property != null && a.Name != "Url") property.SetValue(part, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(a.Value));
             }
             HtmlForm form = new HtmlForm();
-            form.Controls.Add(new PartZone { Part = part });
+            PartZone zone = new PartZone();
+            zone.Controls.Add(part);
+            form.Controls.Add(zone);
             Controls.Add(new LiteralControl("<!DOCTYPE html>\n<html>"));
             Controls.Add(new HtmlHead { Title = web.Title });
             Controls.Add(new LiteralControl("<body>"));
@@ -58,15 +60,9 @@ namespace SharePointStandIn
 
         private class PartZone : Control
         {
-            public Control Part
-            {
-                get { return Controls[0]; }
-                set { Controls.Add(value); }
-            }
-
             protected override void Render(HtmlTextWriter writer)
             {
-                foreach (Control child in Part.Controls) child.RenderControl(writer);
+                foreach (Control child in Controls[0].Controls) child.RenderControl(writer);
             }
         }
     }
