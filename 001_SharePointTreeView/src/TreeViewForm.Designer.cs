@@ -50,6 +50,7 @@ namespace SharePointTreeView
             this.treeView1.Size = new System.Drawing.Size(310, 497);
             this.treeView1.TabIndex = 0;
             this.treeView1.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.treeView1_NodeMouseClick);
+            this.treeView1.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeView1_AfterSelect);
             // 
             // myImageList
             // 

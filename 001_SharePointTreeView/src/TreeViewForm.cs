@@ -461,6 +461,13 @@ namespace SharePointTreeView
             }
         }
 
+        private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            // Save also follows the selection, so moving it with the keyboard off a library or
+            // folder node disables Save again.
+            cmdSave.Enabled = e.Node.ImageIndex == 1 || e.Node.ImageIndex == 2;
+        }
+
         private void cmdSave_Click(object sender, EventArgs e)
         {
             // Tag is the chosen location, Name the web URL, and Text the node's display name. For
