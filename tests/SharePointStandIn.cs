@@ -27,8 +27,8 @@ namespace EnterpriseApplications.Tests
     <List Title='Saved' ContentTypes='M2S_Email;M2S_Attachment'>
       <File Name='g1.msg' ContentType='M2S_Email' M2S_Subject='Old' M2S_SenderName='Anna' M2S_SentOn='2024-9-30 8:0:0' M2S_HasAttachments='1' />
       <File Name='g2.msg' ContentType='M2S_Email' M2S_Subject='New' M2S_SenderName='Eva' M2S_SentOn='2024-10-2 8:0:0' M2S_HasAttachments='0' />
-      <File Name='g3.msg' ContentType='M2S_Email' M2S_Subject='Newest' M2S_SenderName='Ivan' M2S_SentOn='2024-10-12 9:0:0' M2S_HasAttachments='1' />
-      <File Name='a1.txt' ContentType='M2S_Attachment' M2S_Filename='one.txt' M2S_ParentGUID='g1' />
+      <File Name='g3.msg' ContentType='M2S_Email' M2S_Subject='Newest' M2S_SenderName='Ivan Jansen &lt;ivan@example.org&gt;' M2S_SentOn='2024-10-12 9:0:0' M2S_HasAttachments='1' />
+      <File Name='a1.txt' ContentType='M2S_Attachment' M2S_Filename='O&apos;Brien&apos;s notes.txt' M2S_ParentGUID='g1' />
       <File Name='a3.pdf' ContentType='M2S_Attachment' M2S_Filename='three.pdf' M2S_ParentGUID='g3' />
       <File Name='plain.txt' Title='Not a mail' />
     </List>
