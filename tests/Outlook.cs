@@ -17,7 +17,7 @@ namespace EnterpriseApplications.Tests
         SentOn='2024-03-28T09:15:00' ReceivedTime='2024-03-28T09:16:10' CreationTime='2024-03-28T09:16:11'>
     <Recipient Name='Carl Dahl' /><Recipient Name='Eva Fischer' />
     <HTMLBody>&lt;p&gt;Hi &amp; bye&lt;/p&gt;</HTMLBody>
-    <Attachment FileName='a.txt' Path='a.txt' /><Attachment FileName='b.csv' Path='b.csv' />
+    <Attachment FileName='a.txt' Path='a.txt' /><Attachment FileName='b.csv' Path='b.csv' /><Attachment FileName='notes' Path='a.txt' />
   </Mail>
   <Mail Subject='Plain' SenderName='Eva Fischer' SenderEmailAddress='eva@example.com' To='Carl Dahl' ReceivedByName='Carl Dahl'
         SentOn='2024-04-02T11:02:00' ReceivedTime='2024-04-02T11:02:30' CreationTime='2024-04-02T11:02:30'>
@@ -29,11 +29,11 @@ namespace EnterpriseApplications.Tests
         public readonly Microsoft.Office.Interop.Outlook.Application App;
         public readonly ExplorerForm Explorer;
 
-        public Outlook()
+        public Outlook(string mailbox = Mailbox)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "mailbox.xml"), Mailbox);
+            File.WriteAllText(Path.Combine(dir, "mailbox.xml"), mailbox);
             File.WriteAllText(Path.Combine(dir, "a.txt"), "attachment a");
             File.WriteAllText(Path.Combine(dir, "b.csv"), "x,y");
             App = new Microsoft.Office.Interop.Outlook.Application(Path.Combine(dir, "mailbox.xml"));

@@ -79,15 +79,27 @@ namespace EnterpriseApplications.Tests
                 string guid = mail["FileLeafRef"].Replace(".msg", "");
                 List<Dictionary<string, string>> attachments = Items(sp).Where(i => i["ContentType"] == "M2S_Attachment").ToList();
                 Assert.Equal("1", mail["M2S_HasAttachments"]);
-                Assert.Equal(new[] { "a.txt", "b.csv" }, attachments.Select(a => a["M2S_Filename"]).OrderBy(n => n));
+                Assert.Equal(new[] { "a.txt", "b.csv", "notes" }, attachments.Select(a => a["M2S_Filename"]).OrderBy(n => n));
                 Assert.All(attachments, a => Assert.Equal(guid, a["M2S_ParentGUID"]));
                 Assert.All(attachments, a => Assert.Equal(sp.Url + "/sites/a/Mails/" + guid + ".msg", a["M2S_ParentEmailLink"]));
                 Assert.All(attachments, a => Assert.NotEqual(a["M2S_Filename"], a["FileLeafRef"]));
 
                 Outlook.SetSettings(sp.Url + "/sites/a", "No");
                 Send(new Outlook(), new[] { 0 });
-                Assert.Equal(2, Items(sp).Count(i => i["ContentType"] == "M2S_Attachment"));
+                Assert.Equal(3, Items(sp).Count(i => i["ContentType"] == "M2S_Attachment"));
                 Assert.Equal(new[] { "1", "0" }, Items(sp).Where(i => i["ContentType"] == "M2S_Email").Select(i => i["M2S_HasAttachments"]));
+            }
+        }
+
+        [Fact]
+        public void AnAttachmentThatCannotBeSavedGivesTheUploadErrorAndTheRestIsSaved()
+        {
+            using (SharePointStandIn sp = new SharePointStandIn())
+            {
+                Outlook.SetSettings(sp.Url + "/sites/a", "Yes");
+                Assert.Equal(new[] { "Error uploading items" }, Send(new Outlook(Outlook.Mailbox.Replace("Path='b.csv'", "Path='missing.csv'")), new[] { 0 }));
+                Assert.Equal(new[] { "a.txt", "notes" }, Items(sp).Where(i => i["ContentType"] == "M2S_Attachment").Select(a => a["M2S_Filename"]).OrderBy(n => n));
+                Assert.Single(Items(sp), i => i["ContentType"] == "M2S_Email");
             }
         }
 

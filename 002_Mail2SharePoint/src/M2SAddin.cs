@@ -45,15 +45,21 @@ namespace Mail2SharePoint
         private void SendToSP(Microsoft.Office.Core.CommandBarButton Ctrl, ref bool CancelDefault)
         {
             RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
-            if (siteColURLs != key.GetValue("SiteColURLs").ToString() || saveAttachments != key.GetValue("SaveAttachments").ToString() || sitesInDomain != key.GetValue("SitesInDomain").ToString() || externalDomain != key.GetValue("ExternalDomain").ToString() ||
-                externalUsername != key.GetValue("ExternalUsername").ToString() || externalPassword != key.GetValue("ExternalPassword").ToString() || useProxy != key.GetValue("UseProxy").ToString() ||
-                proxyAddress != key.GetValue("ProxyAddress").ToString() || proxyPort != int.Parse(key.GetValue("ProxyPort").ToString()) || proxyDomain != key.GetValue("ProxyDomain").ToString() || proxyUsername != key.GetValue("ProxyUsername").ToString() ||
-                proxyPassword != key.GetValue("ProxyPassword").ToString())
+            try
             {
-                LoadSettings();
-                tree = new TreeViewForm(siteColURLs, sitesInDomain, useProxy, externalUsername, base64Decode(externalPassword), externalDomain, proxyAddress, proxyPort, proxyUsername, base64Decode(proxyPassword), proxyDomain, contentTypeName, "No", "Yes");
+                if (siteColURLs != key.GetValue("SiteColURLs").ToString() || saveAttachments != key.GetValue("SaveAttachments").ToString() || sitesInDomain != key.GetValue("SitesInDomain").ToString() || externalDomain != key.GetValue("ExternalDomain").ToString() ||
+                    externalUsername != key.GetValue("ExternalUsername").ToString() || externalPassword != key.GetValue("ExternalPassword").ToString() || useProxy != key.GetValue("UseProxy").ToString() ||
+                    proxyAddress != key.GetValue("ProxyAddress").ToString() || proxyPort != int.Parse(key.GetValue("ProxyPort").ToString()) || proxyDomain != key.GetValue("ProxyDomain").ToString() || proxyUsername != key.GetValue("ProxyUsername").ToString() ||
+                    proxyPassword != key.GetValue("ProxyPassword").ToString())
+                {
+                    LoadSettings();
+                    tree = new TreeViewForm(siteColURLs, sitesInDomain, useProxy, externalUsername, base64Decode(externalPassword), externalDomain, proxyAddress, proxyPort, proxyUsername, base64Decode(proxyPassword), proxyDomain, contentTypeName, "No", "Yes");
+                }
             }
-            key.Close();
+            finally
+            {
+                key.Close();
+            }
             saveLocation = string.Empty;
             saveWebURL = string.Empty;
             copyMove = string.Empty;
@@ -201,10 +207,10 @@ namespace Mail2SharePoint
                                         if (newAttachment.Position == 0)
                                         {
                                             attachmentFileName = System.Guid.NewGuid().ToString();
-                                            string attachFullPath = saveWebURL + "/" + libraryName + "/" + attachmentFileName + newAttachment.FileName.Substring(newAttachment.FileName.LastIndexOf("."));
+                                            string attachFullPath = saveWebURL + "/" + libraryName + "/" + attachmentFileName + System.IO.Path.GetExtension(newAttachment.FileName);
                                             newAttachment.SaveAsFile(attachFullPath);
                                             hasAttachments = "1";
-                                            queryNode2.InnerXml = "<Where><Eq><FieldRef Name='FileLeafRef'/><Value Type='Text'>" + attachmentFileName + newAttachment.FileName.Substring(newAttachment.FileName.LastIndexOf(".")) + "</Value></Eq></Where>";
+                                            queryNode2.InnerXml = "<Where><Eq><FieldRef Name='FileLeafRef'/><Value Type='Text'>" + attachmentFileName + System.IO.Path.GetExtension(newAttachment.FileName) + "</Value></Eq></Where>";
 
                                             XmlNode mailItems2 = listObj.GetListItems(libraryName, null, queryNode2, viewFieldsNode2, null, queryOptionsNode2, null);
                                             attachmentId = mailItems2.SelectSingleNode("rs:data/z:row", nsmRequest).Attributes["ows_ID"].Value.ToString();
@@ -215,7 +221,7 @@ namespace Mail2SharePoint
                                     }
                                     catch (System.Exception)
                                     {
-
+                                        MessageBox.Show("Error uploading items");
                                     }
                                 }
                             }
@@ -287,19 +293,25 @@ namespace Mail2SharePoint
         private void LoadSettings()
         {
             RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins\Mail2SharePoint\Settings");
-            siteColURLs = key.GetValue("SiteColURLs").ToString();
-            saveAttachments = key.GetValue("SaveAttachments").ToString();
-            sitesInDomain = key.GetValue("SitesInDomain").ToString();
-            externalDomain = key.GetValue("ExternalDomain").ToString();
-            externalUsername = key.GetValue("ExternalUsername").ToString();
-            externalPassword = key.GetValue("ExternalPassword").ToString();
-            useProxy = key.GetValue("UseProxy").ToString();
-            proxyAddress = key.GetValue("ProxyAddress").ToString();
-            proxyPort = int.Parse(key.GetValue("ProxyPort").ToString());
-            proxyDomain = key.GetValue("ProxyDomain").ToString();
-            proxyUsername = key.GetValue("ProxyUsername").ToString();
-            proxyPassword = key.GetValue("ProxyPassword").ToString();
-            key.Close();
+            try
+            {
+                siteColURLs = key.GetValue("SiteColURLs").ToString();
+                saveAttachments = key.GetValue("SaveAttachments").ToString();
+                sitesInDomain = key.GetValue("SitesInDomain").ToString();
+                externalDomain = key.GetValue("ExternalDomain").ToString();
+                externalUsername = key.GetValue("ExternalUsername").ToString();
+                externalPassword = key.GetValue("ExternalPassword").ToString();
+                useProxy = key.GetValue("UseProxy").ToString();
+                proxyAddress = key.GetValue("ProxyAddress").ToString();
+                proxyPort = int.Parse(key.GetValue("ProxyPort").ToString());
+                proxyDomain = key.GetValue("ProxyDomain").ToString();
+                proxyUsername = key.GetValue("ProxyUsername").ToString();
+                proxyPassword = key.GetValue("ProxyPassword").ToString();
+            }
+            finally
+            {
+                key.Close();
+            }
         }
 
         private void M2SAddin_Shutdown(object sender, System.EventArgs e)

@@ -567,28 +567,37 @@ namespace Mail2SharePoint
             object param = meth.Invoke(this, null);
             ppSite = (Outlook.PropertyPageSite)param;
 
-            // Here we're going to get the site collection URL's from the registry
-            string siteColURLs = addinKey.GetValue("SiteColURLs").ToString();
-            string[] lines = siteColURLs.Split(';');
-            this.txtSiteColURLs.Lines = lines;
-            if (addinKey.GetValue("SaveAttachments").ToString() == "Yes") chkSaveAttachments.Checked = true;
-            else chkSaveAttachments.Checked = false;
-            if (addinKey.GetValue("SitesInDomain").ToString() == "No") chkInDomain.Checked = true;
-            else chkInDomain.Checked = false;
+            try
+            {
+                // Here we're going to get the site collection URL's from the registry
+                string siteColURLs = addinKey.GetValue("SiteColURLs").ToString();
+                string[] lines = siteColURLs.Split(';');
+                this.txtSiteColURLs.Lines = lines;
+                if (addinKey.GetValue("SaveAttachments").ToString() == "Yes") chkSaveAttachments.Checked = true;
+                else chkSaveAttachments.Checked = false;
+                if (addinKey.GetValue("SitesInDomain").ToString() == "No") chkInDomain.Checked = true;
+                else chkInDomain.Checked = false;
 
-            txtExternalDomain.Text = addinKey.GetValue("ExternalDomain").ToString();
-            txtExternalUsername.Text = addinKey.GetValue("ExternalUsername").ToString();
-            txtExternalPassword.Text = base64Decode(addinKey.GetValue("ExternalPassword").ToString());
+                txtExternalDomain.Text = addinKey.GetValue("ExternalDomain").ToString();
+                txtExternalUsername.Text = addinKey.GetValue("ExternalUsername").ToString();
+                txtExternalPassword.Text = base64Decode(addinKey.GetValue("ExternalPassword").ToString());
 
-            if (addinKey.GetValue("UseProxy").ToString() == "Yes") chkUseProxy.Checked = true;
-            else chkUseProxy.Checked = false;
+                if (addinKey.GetValue("UseProxy").ToString() == "Yes") chkUseProxy.Checked = true;
+                else chkUseProxy.Checked = false;
 
-            txtProxyAddress.Text = addinKey.GetValue("ProxyAddress").ToString();
-            txtProxyPort.Text = addinKey.GetValue("ProxyPort").ToString();
-            txtProxyDomain.Text = addinKey.GetValue("ProxyDomain").ToString();
-            txtProxyUsername.Text = addinKey.GetValue("ProxyUsername").ToString();
-            txtProxyPassword.Text = base64Decode(addinKey.GetValue("ProxyPassword").ToString());
-            addinKey.Close();
+                txtProxyAddress.Text = addinKey.GetValue("ProxyAddress").ToString();
+                txtProxyPort.Text = addinKey.GetValue("ProxyPort").ToString();
+                txtProxyDomain.Text = addinKey.GetValue("ProxyDomain").ToString();
+                txtProxyUsername.Text = addinKey.GetValue("ProxyUsername").ToString();
+                txtProxyPassword.Text = base64Decode(addinKey.GetValue("ProxyPassword").ToString());
+
+                // Loading the values raised the change handlers; the page holds no changes yet
+                IsDirty = false;
+            }
+            finally
+            {
+                addinKey.Close();
+            }
         }
 
         #endregion
