@@ -187,12 +187,10 @@ namespace Mail2SharePoint
                             }
                             if (((MailItem)obj).Attachments.Count > 0 && saveAttachments == "Yes")
                             {
-                                XmlDocument sharepointQueryDoc2 = new XmlDocument();
                                 XmlElement sharepointQueryElem2 = sharepointQueryDoc.CreateElement("Batch");
                                 sharepointQueryElem2.SetAttribute("OnError", "Continue");
                                 sharepointQueryElem2.SetAttribute("ListVersion", "1");
                                 sharepointQueryElem2.SetAttribute("ViewName", attachmentsViewName);
-                                XmlDocument xmlCommandDoc2 = new XmlDocument();
                                 XmlNode queryNode2 = xmlCommandDoc.CreateNode(XmlNodeType.Element, "Query", "");
                                 XmlNode viewFieldsNode2 = xmlCommandDoc.CreateNode(XmlNodeType.Element, "ViewFields", "");
                                 XmlNode queryOptionsNode2 = xmlCommandDoc.CreateNode(XmlNodeType.Element, "QueryOptions", "");

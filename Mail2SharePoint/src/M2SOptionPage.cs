@@ -73,8 +73,7 @@ namespace Mail2SharePoint
                     components.Dispose();
                 }
             }
-            base.
-            Dispose(disposing);
+            base.Dispose(disposing);
         }
 
 
@@ -405,7 +404,7 @@ namespace Mail2SharePoint
             this.Controls.Add(this.txtSiteColURLs);
             this.Name = "M2SOptionPage";
             this.Size = new System.Drawing.Size(437, 431);
-            this.Load += new System.EventHandler(this.MyOptionPage_Load);
+            this.Load += new System.EventHandler(this.M2SOptionPage_Load);
             this.grpInDomain.ResumeLayout(false);
             this.grpInDomain.PerformLayout();
             this.grpProxy.ResumeLayout(false);
@@ -525,8 +524,7 @@ namespace Mail2SharePoint
         {
             try
             {
-                byte[] encData_byte = new byte[sData.Length];
-                encData_byte = System.Text.Encoding.UTF8.GetBytes(sData);
+                byte[] encData_byte = System.Text.Encoding.UTF8.GetBytes(sData);
                 string encodedData = Convert.ToBase64String(encData_byte);
                 return encodedData;
             }
@@ -552,7 +550,7 @@ namespace Mail2SharePoint
 
         #region Event Handlers
 
-        private void MyOptionPage_Load(object sender, EventArgs e)
+        private void M2SOptionPage_Load(object sender, EventArgs e)
         {
             RegistryKey addinKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Office\\Outlook\\Addins\\Mail2SharePoint\\Settings");
 

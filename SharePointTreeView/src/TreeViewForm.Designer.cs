@@ -99,7 +99,7 @@ namespace SharePointTreeView
             this.rdoCopy.TabStop = true;
             this.rdoCopy.Text = "Copy";
             this.rdoCopy.UseVisualStyleBackColor = true;
-            this.rdoCopy.CheckedChanged += new System.EventHandler(this.radioButton1_CheckedChanged);
+            this.rdoCopy.CheckedChanged += new System.EventHandler(this.rdoCopy_CheckedChanged);
             // 
             // pnlCopyMove
             // 

@@ -193,10 +193,8 @@ namespace SharePointTreeView
             try
             {
                 listsServ.Url = url + "/_vti_bin/Lists.asmx";
-                string dispURL = url;
-
                 string baseURL;
-                string[] urlparts = dispURL.Split('/');
+                string[] urlparts = url.Split('/');
                 baseURL = urlparts[0] + "//" + urlparts[2];
 
                 XmlNode lc = listsServ.GetListCollection();
@@ -494,7 +492,7 @@ namespace SharePointTreeView
             this.Close();
         }        
 
-        private void radioButton1_CheckedChanged(object sender, EventArgs e)
+        private void rdoCopy_CheckedChanged(object sender, EventArgs e)
         {
 
         }
